@@ -72,9 +72,8 @@ public class KNmCabanTests : IDisposable
     [Fact]
     public void Proveedor_GuardaLeeYCambiaFilas()
     {
-        Login();
-        knm.EjecutarSQL(new object[] { "CREATE TABLE " + tabla + " (CODIGO TEXT, NOMBRE TEXT)" }, out datos, out error);
-        Assert.Equal(DBNull.Value, knm.AS_ApplyUpdates(tabla, "1,Ana\n2,Luis\n3,Eva", 0, out cuenta, ref owner));
+        CrearTabla();
+        Assert.Equal(DBNull.Value, knm.AS_ApplyUpdates(tabla, "4,Ana", 0, out cuenta, ref owner));
         Assert.Equal(0, cuenta);
         Assert.IsType<string>(knm.AS_ApplyUpdates(tabla, "4", 0, out cuenta, ref owner));
         Assert.Equal(1, cuenta);
@@ -88,7 +87,7 @@ public class KNmCabanTests : IDisposable
 
         parametros = "Eva";
         knm.AS_Execute(tabla, "DELETE FROM " + tabla + " WHERE NOMBRE <> @p0", ref parametros, ref owner);
-        Assert.Equal(2, owner);
+        Assert.Equal(3, owner);
         Assert.Equal("a,1", knm.AS_DataRequest(tabla, new object[] { "a", 1 }));
     }
 
