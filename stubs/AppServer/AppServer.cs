@@ -27,8 +27,8 @@ public class AppServer : IKNmCabanWCF
 
     static void Main(string[] args)
     {
-        Start(int.Parse(args[0]));
-        Console.WriteLine("AppServer escuchando en net.tcp://localhost:" + args[0] + "/KNmCabanWCF");
+        ServiceHost host = Start(int.Parse(args[0]));
+        Console.WriteLine("AppServer escuchando en " + host.Description.Endpoints[0].Address);
         Thread.Sleep(Timeout.Infinite);
     }
 
