@@ -59,12 +59,17 @@ namespace KNmCabanBD
 
         /// <summary>
         /// Must be called before any other member, since every call goes through com. A new channel
-        /// replaces the old one without closing it.
+        /// replaces the old one, which is aborted first, so its session is released even when it
+        /// has dropped.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            /*Libero el canal anterior*/
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             KactusDiscovery.ServiceWrapper<IKNmCabanWCF> client;
             client = new KactusDiscovery.ServiceWrapper<IKNmCabanWCF>(valueA, valueB);

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
@@ -149,6 +150,15 @@ public class KNmCabanTests : IDisposable
         Login();
         knm.Dispose();
         Assert.Throws<COMException>(() => knm.BuscarFechaServidor());
+    }
+
+    [Fact]
+    public void Set_Appserver_CierraElCanalAnterior()
+    {
+        ICommunicationObject anterior = (ICommunicationObject)typeof(KNmCaban)
+            .GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(knm);
+        knm.Set_Appserver("localhost", port.ToString());
+        Assert.Equal(CommunicationState.Closed, anterior.State);
     }
 
     /// <summary>
