@@ -71,11 +71,8 @@ namespace KNmCabanBD
             if (com != null)
                 ((IClientChannel)com).Abort();
 
-            KactusDiscovery.ServiceWrapper<IKNmCabanWCF> client;
-            client = new KactusDiscovery.ServiceWrapper<IKNmCabanWCF>(valueA, valueB);
-
             /*Obtengo el canal de comunicación*/
-            com = client.Channel;
+            com = new KactusDiscovery.ServiceWrapper<IKNmCabanWCF>(valueA, valueB).Channel;
         }
 
       /// <summary>
@@ -375,11 +372,10 @@ namespace KNmCabanBD
             try
             {
                 g_data_in = p_data_in;
+                object[] pDataOUT;
                 // p_data_in must be an object[]. Anything else throws inside the try and is raised
                 // as a COMException.
-                object[] pDataIN = (object[])p_data_in;
-                object[] pDataOUT;
-                int linLogin = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int linLogin = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return linLogin;
             }
@@ -453,8 +449,7 @@ namespace KNmCabanBD
         {
             try
             {
-                System.DateTime pDataOUT = com.BuscarFechaServidor();
-                return pDataOUT;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -507,9 +502,8 @@ namespace KNmCabanBD
         {
             try
             {
-                object[] pArrProg = (object[])pArrPrograma;
                 object[] arrProgOutput;
-                com.BuscarPathProgramaArreglo(pArrProg, pStParams, pStTipUsua, pStCodUsua, out arrProgOutput);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out arrProgOutput);
                 pDataOUT = arrProgOutput;
             }
             catch (FaultException ex)
@@ -534,9 +528,7 @@ namespace KNmCabanBD
         {
             try
             {
-                object[] data = (object[])pDataIN;
-                int linGenerarRMT = com.GenerarRMT(data);
-                return linGenerarRMT;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -560,8 +552,7 @@ namespace KNmCabanBD
         {
             try
             {
-                object[] Data = (object[])pDataIN;
-                com.AsignaEmpresa(Data);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -590,9 +581,8 @@ namespace KNmCabanBD
         {
             try
             {
-                object[] pData = (object[])pDataIN;
                 object[] pOut;
-                int res = com.EjecutarSQL(pData, out pOut, out pStError);
+                int res = com.EjecutarSQL((object[])pDataIN, out pOut, out pStError);
                 pDataOUT = pOut;
                 return res;
             }
@@ -603,9 +593,8 @@ namespace KNmCabanBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                object[] pData = (object[])pDataIN;
                 object[] pOut;
-                int res = com.EjecutarSQL(pData, out pOut, out pStError);
+                int res = com.EjecutarSQL((object[])pDataIN, out pOut, out pStError);
                 pDataOUT = pOut;
                 return res;
                 
@@ -613,9 +602,8 @@ namespace KNmCabanBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] pData = (object[])pDataIN;
                 object[] pOut;
-                int res = com.EjecutarSQL(pData, out pOut, out pStError);
+                int res = com.EjecutarSQL((object[])pDataIN, out pOut, out pStError);
                 pDataOUT = pOut;
                 return res;
             }
