@@ -38,7 +38,7 @@ namespace KNmCabanBD
         /// User-facing text for timeouts and lost connections. Some methods report it in place of
         /// the exception's own message.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmCaban() { }
 
@@ -232,7 +232,7 @@ namespace KNmCabanBD
             }
             catch (TimeoutException et)
             {
-                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception e)
             {
@@ -258,7 +258,7 @@ namespace KNmCabanBD
             }
             catch (TimeoutException et)
             {
-                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception e)
             {
@@ -286,7 +286,7 @@ namespace KNmCabanBD
             }
             catch (TimeoutException et)
             {
-                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception e)
             {
@@ -317,7 +317,7 @@ namespace KNmCabanBD
             }
             catch (TimeoutException et)
             {
-                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception e)
             {
@@ -350,7 +350,7 @@ namespace KNmCabanBD
             }
             catch (TimeoutException et)
             {
-                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(et.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception e)
             {
@@ -429,11 +429,11 @@ namespace KNmCabanBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -457,11 +457,11 @@ namespace KNmCabanBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -481,11 +481,11 @@ namespace KNmCabanBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -512,11 +512,11 @@ namespace KNmCabanBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -536,11 +536,11 @@ namespace KNmCabanBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
@@ -560,11 +560,11 @@ namespace KNmCabanBD
             }
             catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (System.Exception ex)
             {
