@@ -3,9 +3,10 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the channel to the application server on host servidor, port puerto.
-    /// The endpoint is named after the contract without its leading I (IKNmCabanWCF answers at
-    /// net.tcp://servidor:puerto/KNmCabanWCF). net.tcp gives the sessions that the contract requires.
+    /// Opens the channel to the application server on host servidor, port puerto. The endpoint is
+    /// named after the contract without its leading I (IKNmCabanWCF answers at
+    /// net.tcp://servidor:puerto/KNmCabanWCF). net.tcp gives the sessions that the contract
+    /// requires.
     /// </summary>
     public class ServiceWrapper<T>
     {
